@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.Json;
 using DSPJPTranslationUpdater;
 using Xunit;
 
@@ -15,6 +16,13 @@ namespace Tests
             new TranslationUpdater(folder).Update();
             return folder;
         }
+
+        // Main sheet: two header rows, names in column 0, Japanese in column 2; mod sheet: one header row, columns 0 and 1.
+        private static string UpdateFromSheets(Files files, string main, string mod) => Update(files,
+            $"IMPORT_SHEET=True\nMAIN_SHEET_URL={files.Url("main.tsv", main)}\nMOD_SHEET_URL={files.Url("mod.tsv", mod)}\n" +
+            "MAIN_SHEET_HEADERS=2\nMAIN_SHEET_NAME_COLUMN=0\nMAIN_SHEET_JP_COLUMN=2\n" +
+            "MOD_SHEET_HEADERS=1\nMOD_SHEET_NAME_COLUMN=0\nMOD_SHEET_JP_COLUMN=1\n" +
+            $"SETTINGS_URL={files.Url("s.json", "{}")}");
 
         [Fact]
         public void JsonModeSavesTranslationThenSettings()
@@ -35,17 +43,23 @@ namespace Tests
                 " ItemA \tx\t 鉄[LF]板 \n" +
                 "  \tx\tskipped\n" +
                 "ItemB\tx\t\"B\"[CRLF]\n";
-            string mod = "id\tjp\nModA\tMOD\n";
-            string folder = Update(files,
-                $"IMPORT_SHEET=True\nMAIN_SHEET_URL={files.Url("main.tsv", main)}\nMOD_SHEET_URL={files.Url("mod.tsv", mod)}\n" +
-                "MAIN_SHEET_HEADERS=2\nMAIN_SHEET_NAME_COLUMN=0\nMAIN_SHEET_JP_COLUMN=2\n" +
-                "MOD_SHEET_HEADERS=1\nMOD_SHEET_NAME_COLUMN=0\nMOD_SHEET_JP_COLUMN=1\n" +
-                $"SETTINGS_URL={files.Url("s.json", "{}")}");
+            string folder = UpdateFromSheets(files, main, "id\tjp\nModA\tMOD\n");
 
             Assert.Equal("{\r\n  \"ItemA\":\"鉄\\n板\",\r\n  \"ItemB\":\"\\\"B\\\"\\r\\n\",\r\n  \"ModA\":\"MOD\"\r\n}",
                 Files.Translation(folder));
             Assert.Equal(main, File.ReadAllText(Path.Combine(folder, "Data", "main_strings.tsv")));
             Assert.Equal("{}", Files.Settings(folder));
+        }
+
+        [Fact]
+        public void SheetModeWritesJsonForEmptyModSheetAndBackslashCell()
+        {
+            using var files = new Files();
+            string folder = UpdateFromSheets(files, "title\nid\tx\tjp\nPath\tx\tC:\\Games[LF]end\n", "id\tjp\n");
+
+            var json = JsonDocument.Parse(Files.Translation(folder)).RootElement;
+            Assert.Equal("C:\\Games\nend", json.GetProperty("Path").GetString());
+            Assert.Single(json.EnumerateObject());
         }
 
         [Fact]

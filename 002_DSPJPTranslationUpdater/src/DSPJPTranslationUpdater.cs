@@ -251,11 +251,15 @@ namespace DSPJPTranslationUpdater
 
             StringBuilder dst = new StringBuilder();
             dst.Append("{" + "\r\n");
-            dst.Append(ConvertTsvToNameValueText(mainTsvPath, Main_Headers, Main_Name_Column, Main_JP_Column));
-            // This comma is always written, so if either sheet yields no named rows the output
-            // holds a stray comma and is not valid JSON.
-            dst.Append(",\r\n");
-            dst.Append(ConvertTsvToNameValueText(modTsvPath, Mod_Headers, Mod_Name_Column, Mod_JP_Column));
+            string mainText = ConvertTsvToNameValueText(mainTsvPath, Main_Headers, Main_Name_Column, Main_JP_Column);
+            string modText = ConvertTsvToNameValueText(modTsvPath, Mod_Headers, Mod_Name_Column, Mod_JP_Column);
+            dst.Append(mainText);
+            // The comma between the two sheets is written only when both yield named rows.
+            if (mainText != "" && modText != "")
+            {
+                dst.Append(",\r\n");
+            }
+            dst.Append(modText);
             dst.Append("\r\n" + "}");
             // Written without an explicit encoding, which File.WriteAllText treats as UTF-8
             // without a byte order mark.
@@ -278,10 +282,9 @@ namespace DSPJPTranslationUpdater
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
-                    // The "[LF]" and "[CRLF]" markers become JSON escape sequences and quotes are
-                    // escaped, but backslashes and tab characters are left as they are, so a cell
-                    // holding a backslash can produce invalid JSON.
-                    line = line.Replace("[LF]", "\\n").Replace("[CRLF]", "\\r\\n").Replace("\"", "\\\"");//ゲームのDLLやMODに干渉するのは {} ""のみ
+                    // Backslashes are escaped first, then the "[LF]" and "[CRLF]" markers become
+                    // JSON escape sequences and quotes are escaped.
+                    line = line.Replace("\\", "\\\\").Replace("[LF]", "\\n").Replace("[CRLF]", "\\r\\n").Replace("\"", "\\\"");//ゲームのDLLやMODに干渉するのは {} ""のみ
 
                     string[] values = line.Split('\t');//タブ区切りで分割
                     // A row with fewer cells than nameColumn or valueColumn throws
