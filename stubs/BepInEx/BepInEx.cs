@@ -17,15 +17,8 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public string GUID { get; }
-        public string Name { get; }
-        public string Version { get; }
-
-        public BepInPlugin(string GUID, string Name, string Version)
+        public BepInPlugin(string guid, string name, string version)
         {
-            this.GUID = GUID;
-            this.Name = Name;
-            this.Version = Version;
         }
     }
 }
