@@ -89,6 +89,8 @@ namespace Tests
 
             Assert.Equal(0, new FileInfo(Path.Combine(files.Dir, "updater_settings.txt")).Length);
             Assert.Throws<UriFormatException>(() => updater.Update());
+            // The created file is left closed, so the next start can read it.
+            Assert.Throws<UriFormatException>(() => new TranslationUpdater(files.Dir).Update());
         }
     }
 }

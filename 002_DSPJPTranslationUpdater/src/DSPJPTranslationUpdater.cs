@@ -65,9 +65,9 @@ namespace DSPJPTranslationUpdater
 
             if (!File.Exists(filePath))
             {
-                // File.Create returns an open FileStream that is never disposed here, so the new
-                // empty file can stay locked until the stream is finalized.
-                File.Create(filePath);
+                // File.Create returns an open FileStream; it is closed at once so the new empty file
+                // is not left locked.
+                File.Create(filePath).Close();
             }
             else
             {
@@ -220,20 +220,20 @@ namespace DSPJPTranslationUpdater
             const string CHARSET_UTF8 = "utf-8";
 
             // The response text is always decoded as UTF-8, whatever charset the server declares.
-            WebResponse wr = WebRequest.Create(url).GetResponse();
-            Stream st = wr.GetResponseStream();
-            if (st is Stream)
+            // The response is closed even when reading or writing throws.
+            using (WebResponse wr = WebRequest.Create(url).GetResponse())
             {
-                //受け取ったストリームをUTF-8として読み込むストリームにラップ
-                StreamReader sr = new StreamReader(st, Encoding.GetEncoding(CHARSET_UTF8));
+                Stream st = wr.GetResponseStream();
+                if (st is Stream)
+                {
+                    //受け取ったストリームをUTF-8として読み込むストリームにラップ
+                    StreamReader sr = new StreamReader(st, Encoding.GetEncoding(CHARSET_UTF8));
 
-                //調べた限り、今は空のファイルの書き込みもUTF-8でできる。Appendと違い、同名のファイルがあっても上書きしてくれるらしい
-                File.WriteAllText(dstPath, sr.ReadToEnd(), Encoding.GetEncoding(CHARSET_UTF8));
-                st.Close();
+                    //調べた限り、今は空のファイルの書き込みもUTF-8でできる。Appendと違い、同名のファイルがあっても上書きしてくれるらしい
+                    File.WriteAllText(dstPath, sr.ReadToEnd(), Encoding.GetEncoding(CHARSET_UTF8));
+                    st.Close();
+                }
             }
-            // The response is only closed on the normal path; an exception while reading or
-            // writing leaves it open.
-            wr.Close();
         }
 
         //指定されたファイルに基づいて更新する
