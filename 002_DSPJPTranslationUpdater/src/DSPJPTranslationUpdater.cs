@@ -83,13 +83,13 @@ namespace DSPJPTranslationUpdater
                             // gives key "A" and value "b=c".
                             if (!string.IsNullOrEmpty(line.Trim()) && !line.Trim().StartsWith("#"))
                             {
-                                int width = line.IndexOf('=');
-                                if (width < 0)
+                                int separatorIndex = line.IndexOf('=');
+                                if (separatorIndex < 0)
                                 {
                                     continue;
                                 }
-                                string key = line.Substring(0, width).Trim();
-                                string value = line.Substring(width + 1).Trim();
+                                string key = line.Substring(0, separatorIndex).Trim();
+                                string value = line.Substring(separatorIndex + 1).Trim();
 
                                 settings[key] = value;
                             }
@@ -209,9 +209,9 @@ namespace DSPJPTranslationUpdater
             }
 
             //設定ファイル部分は変更なし。
-            string SettingsUrl = settings.GetRawValue("SETTINGS_URL");
+            string settingsUrl = settings.GetRawValue("SETTINGS_URL");
             // Runs in both modes, after the translation file has been written.
-            DownloadUTF8File(SettingsUrl, paths.File_TranslationSettingsJP);
+            DownloadUTF8File(settingsUrl, paths.File_TranslationSettingsJP);
         }
 
         //指定されたUTF-8でエンコードされたWEBページの文字列を指定パスにUTF-8で保存
