@@ -224,7 +224,7 @@ namespace DSPJPTranslationUpdater
             using (WebResponse wr = WebRequest.Create(url).GetResponse())
             {
                 Stream st = wr.GetResponseStream();
-                if (st is Stream)
+                if (st != null)
                 {
                     //受け取ったストリームをUTF-8として読み込むストリームにラップ
                     StreamReader sr = new StreamReader(st, Encoding.GetEncoding(CHARSET_UTF8));
@@ -290,7 +290,7 @@ namespace DSPJPTranslationUpdater
                     // A row with fewer cells than nameColumn or valueColumn throws
                     // IndexOutOfRangeException and aborts the whole conversion; rows with a blank
                     // name are skipped without a comma.
-                    if (!(values[nameColumn].Trim() == ""))
+                    if (values[nameColumn].Trim() != "")
                     {
                         //Name列が空でなかった場合
 
