@@ -247,7 +247,7 @@ namespace DSPJPTranslationUpdater
 
             int Mod_Headers = settings.GetIntValue("MOD_SHEET_HEADERS");//MODのスプレッドシートのTSV変換の先頭に不要なヘッダーが何行あるか
             int Mod_Name_Column = settings.GetIntValue("MOD_SHEET_NAME_COLUMN");//MODのスプレッドシートのTSV変換のでTranslationIDがある列のインデックス
-            int Mod_JP_Column = settings.GetIntValue("MOD_SHEET_JP_COLUMN");//本来のスプレッドシートのTSV変換のでJP(ver.xx.xx Last　Ver。小文字)区分がある列のインデックス
+            int Mod_JP_Column = settings.GetIntValue("MOD_SHEET_JP_COLUMN");//MODのスプレッドシートのTSV変換のでJP(ver.xx.xx Last　Ver。小文字)区分がある列のインデックス
 
             StringBuilder dst = new StringBuilder();
             dst.Append("{" + "\r\n");
